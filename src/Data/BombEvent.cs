@@ -1,5 +1,3 @@
-using SourceUtils.Converter.Json;
-
 namespace SourceUtils.Data;
 
 /// <summary>

@@ -57,7 +57,7 @@ public class RoundData
 
     public bool IsEmpty()
     {
-        // Returns true only when all three lists have items.
-        return RoundLocations.Any() && GrenadeEvents.Any() && BombEvents.Any();
+        // Returns true only when none of the three lists has an item.
+        return !RoundLocations.Any() && !GrenadeEvents.Any() && !BombEvents.Any();
     }
 }

@@ -8,5 +8,6 @@ public enum PositionType
     Kill,
     Death,
     Assist,
-    Flash
+    Flash,
+    FlashAssist
 }

@@ -173,18 +173,18 @@ namespace SourceUtils.Demo.Analyzers
 
             Logger.Debug("Player {@Killer} killed {@Victim}", e.Killer, e.Victim);
 
-            if (e.Killer is null)
-            {
-                return; // No stats possible. Could be a worlddamage or something
-            }
-
-            // The victim's KAST entry is created even for kills by the world, which return
-            // earlier, and then marked as not survived.
+            // The victim's KAST entry is created even for kills by the world, and marked as not
+            // survived before they return.
             if (!_kastStats.ContainsKey(e.Victim.SteamId))
             {
                 _kastStats.Add(e.Victim.SteamId, new KastOptions());
             }
             _kastStats[e.Victim.SteamId].Survive = false;
+
+            if (e.Killer is null)
+            {
+                return; // No stats possible. Could be a worlddamage or something
+            }
 
             // The killer's entry has to exist here, because ProcessPlayerKilledStats writes Kill
             // to it without checking.
