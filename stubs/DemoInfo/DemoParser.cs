@@ -181,7 +181,7 @@ public class DemoParser
     private void Fill(object target, JsonProperty member)
     {
         var property = target.GetType().GetProperty(member.Name);
-        if (property?.SetMethod == null)
+        if (property?.SetMethod?.IsPublic != true)
         {
             throw new InvalidDataException($"Unknown member '{member.Name}' of {target.GetType().Name} in the event script");
         }
