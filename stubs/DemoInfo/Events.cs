@@ -53,8 +53,8 @@ public class PlayerTeamEventArgs : EventArgs
 }
 
 /// <summary>
-/// The args of every event about one player: PlayerBind, RoundMVP, PlayerPositionChanged and
-/// PlayerViewDirectionChanged.
+/// The base of every event about one player; PlayerBind, RoundMVP, PlayerPositionChanged and
+/// PlayerViewDirectionChanged carry nothing else.
 /// </summary>
 public class PlayerEventArgs : EventArgs
 {
