@@ -62,10 +62,12 @@ public class MatchAnalyzerTests
         var live = Run(Frame("SayText", "'Text':'[FACEIT^] LIVE!'")).Match;
         var held = Run(knife, Frame("MatchStarted")).Match;
         var afterKnifeRound = Run(knife, Frame("MatchStarted"), Frame("RoundEnd"), Frame("MatchStarted")).Match;
+        var firstLiveRound = Run([knife, Frame("RoundStart"), .. End(), Frame("MatchStarted"), Frame("RoundStart")]).Match;
 
         Assert.True(live.IsMatchStarted);
         Assert.Equal(1, live.CurrentRound);
         Assert.False(held.IsMatchStarted);
         Assert.True(afterKnifeRound.IsMatchStarted);
+        Assert.Equal(1, firstLiveRound.CurrentRound);
     }
 }

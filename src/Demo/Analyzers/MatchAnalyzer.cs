@@ -108,8 +108,9 @@ namespace SourceUtils.Demo.Analyzers
             Parser.FreezetimeEnded += delegate (object sender, FreezetimeEndedEventArgs e) { RoundState = RoundState.Running; IsFreezetime = false; };
 
             // Subscribed after the parser handlers, so this runs whenever the match start fires.
-            // It resets CurrentRound to 1.
-            MatchStarted += delegate (object sender, MatchStartedEventArgs e) { CurrentRound = 1; Logger.Information("Match Started at Tick {Tick}", Parser.CurrentTick); };
+            // It resets CurrentRound to 1 and clears an officially ended warmup or knife round, so
+            // the next RoundStart does not count the first live round as round 2.
+            MatchStarted += delegate (object sender, MatchStartedEventArgs e) { CurrentRound = 1; if (RoundState == RoundState.RoundEnded) { RoundState = RoundState.None; } Logger.Information("Match Started at Tick {Tick}", Parser.CurrentTick); };
         }
 
         public override void TearDown()
