@@ -94,11 +94,11 @@ namespace SourceUtils.Data
             List<object?> parameters = new List<object?>();
             foreach (var p in constructor.GetParameters())
             {
-                var irqAttribute = p.GetOverviewPathAttribute();
+                var pathAttribute = p.GetOverviewPathAttribute();
 
                 // Without an attribute the parameter's own name is used only when
                 // IncludeAllProperties is set; otherwise it receives null.
-                var pathName = irqAttribute?.Name ?? (options.IncludeAllProperties ? p.Name : null);
+                var pathName = pathAttribute?.Name ?? (options.IncludeAllProperties ? p.Name : null);
 
                 // Only Nullable<T> value types count here; reference-type parameters such as
                 // string are treated as required too.
@@ -108,7 +108,7 @@ namespace SourceUtils.Data
                     throw new VdfSerializerException($"{p.Name} missing Path, but required by constructor");
                 }
 
-                var parsedParam = ParseName(p.ParameterType, pathName, key, irqAttribute, options, ParseChildren);
+                var parsedParam = ParseName(p.ParameterType, pathName, key, pathAttribute, options, ParseChildren);
                 if (parsedParam == null && !isNullable)
                 {
                     throw new VdfSerializerException($"{pathName} missing in data, but required by constructor");
@@ -146,10 +146,10 @@ namespace SourceUtils.Data
             var obj = new T();
             foreach (var propertyInfo in typeof(T).GetProperties())
             {
-                var irqAttribute = propertyInfo.GetOverviewPathAttribute();
+                var pathAttribute = propertyInfo.GetOverviewPathAttribute();
 
-                var pathName = irqAttribute?.Name ?? (options.IncludeAllProperties ? propertyInfo.Name : null);
-                var parsedProp = ParseName(propertyInfo.PropertyType, pathName, key, irqAttribute, options, ParseChildren);
+                var pathName = pathAttribute?.Name ?? (options.IncludeAllProperties ? propertyInfo.Name : null);
+                var parsedProp = ParseName(propertyInfo.PropertyType, pathName, key, pathAttribute, options, ParseChildren);
 
                 if (parsedProp != null)
                 {
