@@ -75,11 +75,11 @@ public static class MatchPartyAnalyzer
         // Must have total of 10 account ids and party ids
         if (accountIds.Count != 2 * TEAM_PLAYER_NUMBER || partyIds.Count != 2 * TEAM_PLAYER_NUMBER)
             throw new Exception("Invalid Server Rank Reveal All Event, Count != " + 2* TEAM_PLAYER_NUMBER);
-        var v = new List<MatchParty>();
+        var matchParties = new List<MatchParty>();
         // The first five entries are treated as TeamA and the next five as TeamB.
-        v.AddRange(AddMatchParties(accountIds, partyIds, 0*TEAM_PLAYER_NUMBER, MatchTeamSide.TeamA));
-        v.AddRange(AddMatchParties(accountIds, partyIds, 1 * TEAM_PLAYER_NUMBER, MatchTeamSide.TeamB));
-        return v;
+        matchParties.AddRange(AddMatchParties(accountIds, partyIds, 0*TEAM_PLAYER_NUMBER, MatchTeamSide.TeamA));
+        matchParties.AddRange(AddMatchParties(accountIds, partyIds, 1 * TEAM_PLAYER_NUMBER, MatchTeamSide.TeamB));
+        return matchParties;
     }
 
     private static List<MatchParty> AddMatchParties(List<uint> accountIds, List<uint> partyIds, int start, MatchTeamSide teamSide)
