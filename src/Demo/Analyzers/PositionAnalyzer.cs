@@ -21,19 +21,19 @@ namespace SourceUtils.Demo.Analyzers
 
         public override void Setup()
         {
-            _statsAnalyzer.PlayerKilledStats += PositionAnalyzer_PlayerKilledStats;
+            _statsAnalyzer.PlayerKilledStats += StatsAnalyzer_PlayerKilledStats;
             Parser.FlashNadeExploded += Parser_FlashNadeExploded;
         }
 
         public override void TearDown()
         {
-            _statsAnalyzer.PlayerKilledStats -= PositionAnalyzer_PlayerKilledStats;
+            _statsAnalyzer.PlayerKilledStats -= StatsAnalyzer_PlayerKilledStats;
             Parser.FlashNadeExploded -= Parser_FlashNadeExploded;
         }
 
         #region Handlers
 
-        private void PositionAnalyzer_PlayerKilledStats(object sender, PlayerKilledStatsEventArgs e)
+        private void StatsAnalyzer_PlayerKilledStats(object sender, PlayerKilledStatsEventArgs e)
         {
             if (!_matchAnalyzer.IsMatchStarted) { return; }
             // Suicides and team kills record no positions.
