@@ -432,7 +432,6 @@ namespace SourceUtils.Demo.Analyzers
         private void Parser_RoundOfficiallyEnd(object sender, RoundOfficiallyEndedEventArgs e)
         {
             _entryKillHappened = false;
-            _ = RoundEnded;
         }
 
         private PlayerStats GetStats(Player p)
