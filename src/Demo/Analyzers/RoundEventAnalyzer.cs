@@ -102,10 +102,10 @@ namespace SourceUtils.Demo.Analyzers
                     return;
                     
                 var currentRound = RoundData.Last();
-                // Only events whose model index is 502, 503 or 505 and that hold a single position
-                // are closed here, by repeating their first position at the official round end
-                // tick. Without this they would have a start point but no end point for the round.
-                foreach (var ge in currentRound.Value.GrenadeEvents.Where(ge => ge.ModelIndex is >= 502 and <= 503 or 505 && ge.Positions.Count == 1))
+                // Only molotov, incendiary and smoke events that hold a single position are closed
+                // here, by repeating their first position at the official round end tick. Without
+                // this they would have a start point but no end point for the round.
+                foreach (var ge in currentRound.Value.GrenadeEvents.Where(ge => ge.ModelIndex is (int)EquipmentElement.Molotov or (int)EquipmentElement.Incendiary or (int)EquipmentElement.Smoke && ge.Positions.Count == 1))
                 {
                     ge.Positions.Add(Parser.CurrentTick, ge.Positions.First().Value);
                 }
