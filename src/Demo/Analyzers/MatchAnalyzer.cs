@@ -433,11 +433,9 @@ namespace SourceUtils.Demo.Analyzers
             // The comparison is evaluated before the XOR. Before any switch, CT maps to TeamA.
             // Once Switched is set, CT maps to TeamB, so a side keeps its label for the whole
             // match.
-            MatchTeamSide matchTeamSide = team == Team.CounterTerrorist ^ Switched
+            return team == Team.CounterTerrorist ^ Switched
                 ? MatchTeamSide.TeamA
                 : MatchTeamSide.TeamB;
-
-            return matchTeamSide;
         }
 
         public Team GetTeam(MatchTeamSide matchTeamSide)
